@@ -49,9 +49,9 @@ namespace EthernetIPTool
             RegisterSession(123);
             ForwardOpen(777);
             Disconnect();
-            // _count is static and only ever goes up, so the send loop runs on the first Start of
-            // the process only. On later calls it is skipped and only the open and close steps
-            // run.
+            // _count belongs to this instance and only ever goes up, so the send loop runs on the
+            // first Start of each instance only. A later Start on the same instance runs only the
+            // open and close steps.
             while (_count++ < 1)
             {
                 _dataVal = 0;
@@ -154,7 +154,7 @@ namespace EthernetIPTool
             // first we need to create our CIP request
             // For this example we use the class code, instance and attribute enums
             // CIP Class Code 0x06, Connection Manager Object's,Instance 0x01
-            GeneralObjectRequest request = new GeneralObjectRequest(CIPClassCode.ConnectionManager, CIPServiceCode.ForwardOpen, 1, null);
+            GeneralObjectRequest request = new GeneralObjectRequest(CIPClassCode.ConnectionManager, CIPServiceCode.ConnectionManager_ForwardOpen, 1, null);
             request.SessionHandle = _sessionHandle;
             request.SenderContext = context;
 
@@ -312,7 +312,7 @@ namespace EthernetIPTool
             }
         }
 
-        private static int _count;
+        private int _count;
         private int _dataVal;
 
         /// <summary>
@@ -349,7 +349,7 @@ namespace EthernetIPTool
             // first we need to create our CIP request
             // For this example we use the class code, instance and attribute enums
             // CIP Class Code 0x06, Connection Manager Object's,Instance 0x01
-            GeneralObjectRequest request = new GeneralObjectRequest(CIPClassCode.ConnectionManager, CIPServiceCode.ForwardClose, 1, null);
+            GeneralObjectRequest request = new GeneralObjectRequest(CIPClassCode.ConnectionManager, CIPServiceCode.ConnectionManager_ForwardClose, 1, null);
             request.SessionHandle = _sessionHandle;
             request.SenderContext = context;
 

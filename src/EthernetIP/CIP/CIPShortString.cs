@@ -90,7 +90,7 @@ namespace EthernetIPTool.EthernetIP.CIP
             }
             // The wire format is one length byte followed by Len ASCII bytes, for example "AB"
             // becomes 02 41 42.
-            serializationStream.Write(BitConverter.GetBytes((Byte)Len), 0, sizeof(Byte));
+            serializationStream.WriteByte(Len);
             serializationStream.Write(Encoding.ASCII.GetBytes(Content), 0, Len);
             // The pad byte is written only for an odd length and is not counted in Len, for
             // example "ABC" with padding gives 03 41 42 43 00.

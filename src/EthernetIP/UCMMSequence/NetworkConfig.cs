@@ -8,7 +8,7 @@ namespace EthernetIPTool.EthernetIP.UCMMSequence
 	class NetworkConfig
 	{
 		/// <summary>
-		/// The address fields are only sent when this is StaticIP.
+		/// The address fields are only sent when this is StoredIfConfg.
 		/// </summary>
 		public TCPStartupConfig StartupConfiguration { get; set; }
 		public bool DnsEnable { get; set; }

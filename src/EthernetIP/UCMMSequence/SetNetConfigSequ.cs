@@ -69,7 +69,7 @@ namespace EthernetIPTool.EthernetIP.UCMMSequence
 				{
 					// In any other startup mode the address step is skipped and false ends the
 					// sequence after the host name.
-					if (NetConfig.StartupConfiguration == TCPStartupConfig.StaticIP)
+					if (NetConfig.StartupConfiguration == TCPStartupConfig.StoredIfConfg)
 					{
 						SetNetConfig();
 						return true;

@@ -5,7 +5,7 @@ using System.Threading;
 using EthernetIPTool.EthernetIP.Communication.TCP;
 using EthernetIPTool.EthernetIP.Communication;
 using EthernetIPTool.EthernetIP.CIP;
-using EthernetIPTool.EthernetIP.EIP.Header;
+using EthernetIPTool.EthernetIP.EIP;
 using EthernetIPTool.EthernetIP.EIP.SpecificPackets;
 using EthernetIPTool.EthernetIP.EIP.Objects;
 
@@ -258,7 +258,7 @@ namespace EthernetIPTool.EthernetIP.UCMMSequence
 					MemoryStream memStrm = new MemoryStream(rxData);
 					RegisterSessionPacket regRespPacket = new RegisterSessionPacket();
 					regRespPacket.Deserialize(memStrm);
-					if (regRespPacket.Header.Status != EIPStatus.Success)
+					if (regRespPacket.Header.Status != EncapsulationStatus.Success)
 					{
 						Result = new UCMMComResult(UCMMComResultCode.EIPErr, "Encapsulation Header Status: " + regRespPacket.Header.Status);
 						return false;

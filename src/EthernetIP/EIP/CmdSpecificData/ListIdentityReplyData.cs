@@ -54,7 +54,7 @@ namespace EthernetIPTool.EthernetIP.EIP.CmdSpecificData
                 this.ListIdentityItems[i] = item;
                 // The check comes after the item is stored, so on failure the array is left partly
                 // filled.
-                if (item.ItemTypeCode != (UInt16)CommonPacketItemID.IdentityItem)
+                if (item.ItemTypeCode != (UInt16)CommonPacketItemID.ListIdentityResponseItem)
                 {
                     throw new InvalidOperationException("Invalid ListIdentity Item");
                 }

@@ -5,20 +5,6 @@ using System.IO;
 namespace EthernetIPTool.EthernetIP.EIP.Objects.Ethernet
 {
     /// <summary>
-    /// Value 3 is left out, so a negotiation field of 3 or 7 fails Enum.IsDefined and the whole
-    /// flag parse throws.
-    /// </summary>
-    public enum EthIfNegotiationStatus : byte
-    {
-        NotAttempted = 0,
-        InProgress = 1,
-        FailedToDetect = 2,
-        SucceededSpeed10 = 4,
-        SucceededSpeed100 = 5,
-        SucceededSpeed1000 = 6
-    }
-
-    /// <summary>
     /// The interface flags attribute: one 32-bit word from which the status bits are decoded.
     /// </summary>
     public class EthIfFlagInfo : IResiveItem
@@ -97,8 +83,9 @@ namespace EthernetIPTool.EthernetIP.EIP.Objects.Ethernet
 
             FullDuplex = bits[1];
 
-            // Takes three bits starting at bit 2; for Flags 0x15 (binary 10101) the value is 5,
-            // SucceededSpeed100, with the link up.
+            // Takes three bits starting at bit 2; for Flags 0x0D (binary 01101) the value is 3,
+            // SuccNegSpeedAndDuplex, with the link up. Values 5 to 7 fail Enum.IsDefined and the
+            // whole flag parse throws.
             byte ns = bits.GetBits(2, 3);
             if (!Enum.IsDefined(typeof(EthIfNegotiationStatus), ns))
                 throw new NotSupportedException("Unsupported NegotiationStatus");

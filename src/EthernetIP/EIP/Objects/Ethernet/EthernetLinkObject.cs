@@ -4,19 +4,6 @@ using System.IO;
 
 namespace EthernetIPTool.EthernetIP.EIP.Objects.Ethernet
 {
-    public enum EthIfType : byte
-    {
-        Unknown = 0x00,
-        InterfaceDown = 0x01,
-        Ethernet = 0x02
-    }
-
-    public enum EthIfState : byte
-    {
-        LinkDown = 0x00,
-        Operational = 0x02
-    }
-
     public class EthernetLinkObject : IResiveItem
     {
         #region Attributes
@@ -163,14 +150,14 @@ namespace EthernetIPTool.EthernetIP.EIP.Objects.Ethernet
             // 4-byte check above covers all three plus one byte.
             byte ifType = (byte)serializationStream.ReadByte();
             // Enum.IsDefined needs the boxed value to be of the enum's underlying type, which is
-            // why ifType stays a byte; values such as 0x03 throw here.
+            // why ifType stays a byte; values such as 0x04 throw here.
             if (!Enum.IsDefined(typeof(EthIfType), ifType))
                 throw new NotSupportedException("EthIfType not supported");
 
             InterfaceType = (EthIfType)ifType;
 
             byte ifState = (byte)serializationStream.ReadByte();
-            // Only 0x00 and 0x02 pass this check; any other state code stops the parse before the
+            // Only 0x00 to 0x03 pass this check; any other state code stops the parse before the
             // label is read.
             if (!Enum.IsDefined(typeof(EthIfState), ifState))
                 throw new NotSupportedException("EthIfState not supported");

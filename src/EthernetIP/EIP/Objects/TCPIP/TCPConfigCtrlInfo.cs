@@ -4,21 +4,6 @@ using System.IO;
 
 namespace EthernetIPTool.EthernetIP.EIP.Objects.TCPIP
 {
-    /// <summary>
-    /// Attribute 3.1: Start-up Configuration (Host IP Configuration Strategy)
-    /// </summary>
-    public enum TCPStartupConfig : byte
-    {
-        /// <summary>
-        /// Only these four values pass decoding; other start-up codes in the low 4 bits throw
-        /// NotSupportedException.
-        /// </summary>
-        Manual = 0,
-        BOOTP = 1,
-        DHCP = 2,
-        NonVolatileStorage = 15
-    }
-
     public class TCPConfigCtrlInfo : IResiveItem, ISendItem
     {
         #region Attributes
@@ -94,8 +79,8 @@ namespace EthernetIPTool.EthernetIP.EIP.Objects.TCPIP
         private void Decode()
         {
             BitArray bits = new BitArray(BitConverter.GetBytes(ConfigurationControl), 32);
-            // The low 4 bits hold the start-up strategy: a value of 0x12 gives DHCP (2) with
-            // DnsEnable set by bit 4.
+            // The low 4 bits hold the start-up strategy: a value of 0x12 gives DhcpIfConfig (2)
+            // with DnsEnable set by bit 4. Codes that TCPStartupConfig lacks throw.
             byte startupConfiguration = bits.GetBits(0, 4);
 
             if (!Enum.IsDefined(typeof(TCPStartupConfig), startupConfiguration))
@@ -110,7 +95,7 @@ namespace EthernetIPTool.EthernetIP.EIP.Objects.TCPIP
         {
             BitArray bits = new BitArray(32);
 
-            // StartupConfiguration is at most 15, so its byte fits bits 0 to 3 and bit 4 is then
+            // StartupConfiguration is at most 2, so its byte fits bits 0 to 3 and bit 4 is then
             // set separately from DnsEnable.
             bits.SetByte(0, (byte)StartupConfiguration);
             bits[4] = DnsEnable;
