@@ -38,5 +38,10 @@ namespace EthernetIPTool.ViewModel
         /// TORRELIO configure message instead of explicit messaging.
         /// </summary>
         public bool IsTORRELIO { get; set; }
+
+        public DeviceData Clone()
+        {
+            return (DeviceData)MemberwiseClone();
+        }
     }
 }
