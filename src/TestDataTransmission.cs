@@ -46,12 +46,17 @@ namespace EthernetIPTool
             // The TCP session is only needed to set up the connection. After Forward Open it is
             // closed, and the cyclic data goes over UDP without it.
             Connect();
-            RegisterSession(123);
-            ForwardOpen(777);
-            Disconnect();
-            // _count belongs to this instance and only ever goes up, so the send loop runs on the
-            // first Start of each instance only. A later Start on the same instance runs only the
-            // open and close steps.
+            try
+            {
+                RegisterSession(123);
+                ForwardOpen(777);
+            }
+            finally
+            {
+                Disconnect();
+            }
+            // _count is reset here, so the send loop runs once on every Start.
+            _count = 0;
             while (_count++ < 1)
             {
                 _dataVal = 0;
@@ -67,11 +72,16 @@ namespace EthernetIPTool
             // Forward Close needs a registered session, so a new TCP connection and session are
             // set up. The first ones were closed before sending.
             Connect();
-            RegisterSession(778);
-            // Uses _fwdOpenSuccess. If Forward Open produced no success reply, that field is still
-            // null and this call throws.
-            ForwardClose(888);
-            Disconnect();
+            try
+            {
+                RegisterSession(778);
+                // Uses _fwdOpenSuccess, which ForwardOpen has checked.
+                ForwardClose(888);
+            }
+            finally
+            {
+                Disconnect();
+            }
         }
 
         private void Connect()
@@ -98,9 +108,16 @@ namespace EthernetIPTool
             var stream = _tcpClient.GetStream();
 
             stream.Write(requestStream.ToArray(), 0, (int)requestStream.Length);
-            // A single Read is done, so a reply longer than 1500 bytes, or one split across TCP
-            // segments, comes back truncated. A closed connection gives an empty array.
+            // Reads until the 24-byte encapsulation header and the length it gives are in, so a
+            // reply split across TCP segments is whole. A reply longer than 1500 bytes comes back
+            // truncated. A closed connection gives an empty array.
             int bytesRead = stream.Read(_readBuffer, 0, _readBuffer.Length);
+            int more = bytesRead;
+            while (more > 0 && (bytesRead < 24 || bytesRead < 24 + BitConverter.ToUInt16(_readBuffer, 2)))
+            {
+                more = stream.Read(_readBuffer, bytesRead, _readBuffer.Length - bytesRead);
+                bytesRead += more;
+            }
             var rtnVal = new byte[bytesRead];
             Array.Copy(_readBuffer, 0, rtnVal, 0, bytesRead);
 
@@ -178,8 +195,9 @@ namespace EthernetIPTool
             byte[] replyData = null;
 
 
-            // Any failure while parsing the reply is swallowed. _O2T_ConnectionID then stays 0 and
-            // _fwdOpenSuccess stays null.
+            // A failure while parsing the reply is caught here. _fwdOpenSuccess then stays null
+            // and the check below throws, so no data goes out on connection ID 0.
+            _fwdOpenSuccess = null;
             try
             {
                 replyData = request.GetObjectReply(responseData);
@@ -206,6 +224,10 @@ namespace EthernetIPTool
             catch (Exception)
             {
                 
+            }
+            if (_fwdOpenSuccess == null)
+            {
+                throw new InvalidOperationException("ForwardOpen failed: " + request.ReplyMRGeneralStatus);
             }
         }
 

@@ -12,20 +12,21 @@ namespace EthernetIPTool.Components
 			// short.
 			var tokens1 = item1.DeviceData.IpAddr.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
 			var tokens2 = item2.DeviceData.IpAddr.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
-			if (tokens1.Length < 4)
+			// Two short or two long addresses go on to the part by part compare, so an item equals itself.
+			if (tokens1.Length < 4 && tokens2.Length >= 4)
 			{
 				return -1;
 			}
-			if (tokens1.Length > 4)
+			if (tokens1.Length > 4 && tokens2.Length <= 4)
 			{
 				return 1;
 			}
 
-			if (tokens2.Length < 4)
+			if (tokens2.Length < 4 && tokens1.Length >= 4)
 			{
 				return 1;
 			}
-			if (tokens2.Length > 4)
+			if (tokens2.Length > 4 && tokens1.Length <= 4)
 			{
 				return -1;
 			}

@@ -440,7 +440,9 @@ namespace DeviceStandIn
             // O->T parameters at 26, T->O at 32, the path size in words at 35, the path from 36
             Dictionary<int, List<int>> path = Path(data.Skip(36).Take(data[35] * 2).ToArray());
             byte[] originator = data.Skip(10).Take(8).ToArray();
-            if (path[0].FirstOrDefault() != 0x04 || path[3].FirstOrDefault() != 150 || (BitConverter.ToUInt16(data, 26) & 0x1FF) != 12)
+            // a second connection to the same device is refused while the first is open (ownership)
+            if (path[0].FirstOrDefault() != 0x04 || path[3].FirstOrDefault() != 150 || (BitConverter.ToUInt16(data, 26) & 0x1FF) != 12
+                || _connections.Values.Any(c => c.Device == device))
             {
                 return Response(0x54, 0x01, originator.Concat(new byte[] { 0, 0 }).ToArray());
             }

@@ -197,16 +197,27 @@ namespace EthernetIPTool.Tests
         public void TestTransmissionLeavesTheLastOutputInTheAssemblyEachRun()
         {
             DeviceDataItem item = new DeviceDataItem(new DeviceData { IpAddr = "127.0.0.12" });
-            for (int run = 0; run < 2; run++)
+            TestDataTransmission again = new TestDataTransmission { DeviceData = item.DeviceData };
+            for (int run = 0; run < 3; run++)
             {
                 _adapter.AssemblyData = new byte[6];
-                AsyncCompletedEventArgs completed = null;
-                EventHandler<AsyncCompletedEventArgs> handler = (s, e) => completed = e;
-                _vm.TestTransmissionFinished += handler;
-                _vm.TestTransmission(item);
-                _context.PumpUntil(() => completed != null, 40000);
-                _vm.TestTransmissionFinished -= handler;
-                Assert.Null(completed.Error);
+                if (run == 0)
+                {
+                    List<AsyncCompletedEventArgs> completed = new List<AsyncCompletedEventArgs>();
+                    _vm.TestTransmissionFinished += (s, e) => completed.Add(e);
+                    _vm.TestTransmission(item);
+                    _context.PumpUntil(() => _adapter.AssemblyData[1] == 1);
+                    // the device refuses a second connection while the first is open
+                    _vm.TestTransmission(item);
+                    _context.PumpUntil(() => completed.Count == 2, 40000);
+                    Assert.StartsWith("ForwardOpen failed", completed[0].Error.Message);
+                    Assert.Null(completed[1].Error);
+                }
+                else
+                {
+                    // a new instance, then a second Start on the same one
+                    again.Start();
+                }
 
                 GeneralObjectSequ sequ = RunSequence("127.0.0.12", new GeneralObjectRequest(CIPClassCode.Assembly, CIPServiceCode.GetAttributeSingle, 150, 3));
                 Assert.Equal(new byte[] { 0, 1, 19, 0, 0, 0 }, sequ.Reply.Single().MRResponseData);

@@ -464,9 +464,9 @@ namespace EthernetIPTool.Dialogs.Data
             // host name should have only letters, numbers and "-" or "_"
             Regex rx = new Regex(@"^[a-zA-Z0-9\-_]*$");
 
-            // "*" lets an empty name pass. Example: "plc-01_a" passes, "plc.local" fails on the
-            // dot.
-            Match m = rx.Match(this.HostName);
+            // "*" lets an empty name pass, and a missing (null) name counts as empty. Example:
+            // "plc-01_a" passes, "plc.local" fails on the dot.
+            Match m = rx.Match(this.HostName != null ? this.HostName : "");
             if (m.Success == false)
             {
                 _hostNameHasError = true;
