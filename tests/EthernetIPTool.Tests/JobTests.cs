@@ -191,6 +191,17 @@ namespace EthernetIPTool.Tests
             Assert.Null(sequ.Reply[1].MRResponseData);
             Assert.Equal(99, sequ.Reply[1].AttributeID);
             Assert.Equal(new byte[] { 2, 0, 0, 0, 0, 3 }, sequ.Reply[2].MRResponseData);
+
+            // a channel whose RxData handler throws is closed and reported, not left deaf
+            TCPCom tcpCom = new TCPCom { HostName = "127.0.0.3", Port = (int)EIPPorts.ExpMsgTCPPort };
+            ManualResetEvent closed = new ManualResetEvent(false);
+            tcpCom.RxData += (s, e) => { throw new InvalidOperationException(); };
+            tcpCom.ClosedByRemoteStation += (s, e) => closed.Set();
+            Assert.True(tcpCom.Connect());
+            byte[] register = new TcpIpIfRequest().GetTcpIpIf().ToArray();
+            tcpCom.TransmitAsync(register, 0, register.Length);
+            Assert.True(closed.WaitOne(5000));
+            Assert.False(tcpCom.IsConnected);
         }
 
         [Fact]

@@ -14,8 +14,8 @@ namespace EthernetIPTool.EthernetIP.CIP
     public class CIPShortString : ISendItem, IResiveItem
     {
         /// <summary>
-        /// This field is kept in step with Len by the Content setter, so Len is always the length
-        /// of this string.
+        /// This field is kept in step with Len by the Content setter, so Len is always the ASCII
+        /// byte length of this string.
         /// </summary>
         private string _content;
 
@@ -58,10 +58,9 @@ namespace EthernetIPTool.EthernetIP.CIP
                     throw new ArgumentException("string too long");
                 }
                 _content = value;
-                // Len counts characters, and Serialize writes that many ASCII bytes; this matches
-                // because ASCII encoding produces one byte per character, with non-ASCII
-                // characters turned into '?'.
-                Len = (Byte)_content.Length;
+                // Len counts the ASCII bytes that Serialize writes. Non-ASCII characters turn into
+                // '?', and a character outside the basic plane (two chars) into a single '?'.
+                Len = (Byte)Encoding.ASCII.GetByteCount(_content);
             }
         }
 

@@ -57,7 +57,9 @@ namespace EthernetIPTool.EthernetIP.CIP
                     throw new ArgumentException("string too long");
                 }
                 _content = value;
-                Len = (UInt16)_content.Length;
+                // The ASCII byte count, which is less than the length for a character outside
+                // the basic plane.
+                Len = (UInt16)Encoding.ASCII.GetByteCount(_content);
             }
         }
 

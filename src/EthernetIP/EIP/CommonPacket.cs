@@ -25,8 +25,8 @@ namespace EthernetIPTool.EthernetIP.EIP
 
 
         /// <summary>
-        /// ItemCount is only updated by the AdditionalItems setter. Adding to the list in place
-        /// does not change it, so Serialize would write a stale count.
+        /// ItemCount is updated by the AdditionalItems setter, and by Serialize, so items added
+        /// to the list in place are counted too.
         /// </summary>
         public UInt16 ItemCount
         {
@@ -108,6 +108,7 @@ namespace EthernetIPTool.EthernetIP.EIP
             }
             // Order matters: count, address item, data item, then the extras, exactly as
             // Deserialize reads them back.
+            this.ItemCount = (UInt16)(2 + this.AdditionalItems.Count);
             serializationStream.Write(BitConverter.GetBytes(this.ItemCount), 0, ItemCountSize);
             this.AddressItem.Serialize(serializationStream);
             this.DataItem.Serialize(serializationStream);

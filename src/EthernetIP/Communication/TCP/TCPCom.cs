@@ -298,10 +298,12 @@ namespace EthernetIPTool.EthernetIP.Communication.TCP
             }
 
             // Waiting for the previous write to complete keeps writes in order on the stream; this
-            // blocks the calling thread until the earlier BeginWrite has finished.
-            if (_arWriteAsync != null)
+            // blocks the calling thread until the earlier BeginWrite has finished. The field is
+            // read once, since Close on the read callback's thread may set it to null.
+            System.IAsyncResult arWriteAsync = _arWriteAsync;
+            if (arWriteAsync != null)
             {
-                _arWriteAsync.AsyncWaitHandle.WaitOne();
+                arWriteAsync.AsyncWaitHandle.WaitOne();
             }
 
             // The buffer is handed to BeginWrite without being copied, so the caller must leave it
@@ -533,12 +535,20 @@ namespace EthernetIPTool.EthernetIP.Communication.TCP
                 }
                 catch (System.Exception)
                 {
+                    // Any other failure, such as an exception from an RxData handler, leaves no
+                    // read pending. Unless our own Close caused it, the channel is closed and
+                    // reported, as for an IO error.
+                    if (!_disposed)
+                    {
+                        Close();
+                        OnClosedByRemoteStation(new ComChannelClosedEventArgs(false));
+                    }
                 }
             }
             catch (System.Exception)
             {
-                // The inner catch blocks absorb all exceptions, so this rethrow is never reached
-                // with anything from the read path.
+                // The inner catch blocks absorb the read path's exceptions; only one thrown by a
+                // ClosedByRemoteStation handler reaches this rethrow.
                 throw;
             }
         }

@@ -46,15 +46,16 @@ namespace EthernetIPTool.EthernetIP.CIP.Objects.ConnectionManager
 			OriginatorSerialNumber = global::System.BitConverter.ToUInt32(buffer, 0);
 			AppReplySize = (byte)serializationStream.ReadByte();
 			Reserved = (byte)serializationStream.ReadByte();
-			AppReply = new byte[AppReplySize];
+			// AppReplySize counts 16-bit words.
+			AppReply = new byte[AppReplySize * 2];
 
 			// The reply length is known only after the fixed fields are read, so it is checked
-			// separately; it is at most 255 bytes.
-			if ((serializationStream.Length - serializationStream.Position) < AppReplySize)
+			// separately; it is at most 255 words, 510 bytes.
+			if ((serializationStream.Length - serializationStream.Position) < AppReply.Length)
 			{
 				throw new IOException("insufficient bytes for ForwardCloseSuccessPacket, AppReply data.");
 			}
-			serializationStream.Read(AppReply, 0, AppReplySize);
+			serializationStream.Read(AppReply, 0, AppReply.Length);
 		}
 	}
 }

@@ -59,13 +59,13 @@ namespace EthernetIPTool.EthernetIP.CIP.Objects.ConnectionManager
             AppReplySize= (byte)serializationStream.ReadByte();
             Reserved = (byte)serializationStream.ReadByte();
 
-            // AppReply is allocated before the remaining-length check, so on that exception it
-            // holds AppReplySize zero bytes. Example: AppReplySize 3 needs 29 bytes from the start
-            // position.
-            AppReply = new byte[AppReplySize];
-            if (serializationStream.Length - serializationStream.Position < AppReplySize)
+            // AppReplySize counts 16-bit words. AppReply is allocated before the remaining-length
+            // check, so on that exception it holds zero bytes. Example: AppReplySize 3 needs 32
+            // bytes from the start position.
+            AppReply = new byte[AppReplySize * 2];
+            if (serializationStream.Length - serializationStream.Position < AppReply.Length)
                 throw new System.IO.IOException("insufficient bytes for ForwardOpenSuccessPacket, AppReply data.");
-            serializationStream.Read(AppReply,0,AppReplySize);
+            serializationStream.Read(AppReply,0,AppReply.Length);
         }
     }
 }
