@@ -195,8 +195,9 @@ namespace EthernetIPTool
             byte[] replyData = null;
 
 
-            // A failure while parsing the reply is caught here. _fwdOpenSuccess then stays null
-            // and the check below throws, so no data goes out on connection ID 0.
+            // _fwdOpenSuccess is cleared first, so a reply of an earlier Start does not count. After
+            // a refusal, or a failure while parsing the reply (caught here), it stays null and the
+            // check below throws, so no data goes out on connection ID 0.
             _fwdOpenSuccess = null;
             try
             {
