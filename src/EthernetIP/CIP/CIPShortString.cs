@@ -59,7 +59,8 @@ namespace EthernetIPTool.EthernetIP.CIP
                 }
                 _content = value;
                 // Len counts the ASCII bytes that Serialize writes. Non-ASCII characters turn into
-                // '?', and a character outside the basic plane (two chars) into a single '?'.
+                // '?'; on .NET Framework a character outside the basic plane (two chars) gives a
+                // single '?', so the count can be less than the length.
                 Len = (Byte)Encoding.ASCII.GetByteCount(_content);
             }
         }

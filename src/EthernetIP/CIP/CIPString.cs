@@ -57,7 +57,7 @@ namespace EthernetIPTool.EthernetIP.CIP
                     throw new ArgumentException("string too long");
                 }
                 _content = value;
-                // The ASCII byte count, which is less than the length for a character outside
+                // The ASCII byte count, which can be less than the length for a character outside
                 // the basic plane.
                 Len = (UInt16)Encoding.ASCII.GetByteCount(_content);
             }
