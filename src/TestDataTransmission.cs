@@ -87,8 +87,7 @@ namespace EthernetIPTool
         private void Connect()
         {
             _tcpClient = new TcpClient();
-            // 44818 is the EtherNet/IP explicit-messaging TCP port.
-            _tcpClient.Connect(DeviceData.IpAddr, 44818);
+            _tcpClient.Connect(DeviceData.IpAddr, (int)EIPPorts.ExpMsgTCPPort);
         }
 
         private void Disconnect()
@@ -142,7 +141,7 @@ namespace EthernetIPTool
             packet.Deserialize(responseStream);
             // A non-zero encapsulation status means no session exists. The exception stops Start
             // before Forward Open.
-            if (packet.Header.Status != 0)
+            if (packet.Header.Status != EncapsulationStatus.Success)
             {
                 throw new InvalidOperationException("RegisterSession failed: " + packet.Header.Status);
             }
@@ -214,7 +213,7 @@ namespace EthernetIPTool
                     _fwdOpenSuccess = fosPacket;
                     
                 }
-                else if (request.ReplyMRGeneralStatus != 0)
+                else if (request.ReplyMRGeneralStatus != CIPGeneralSatusCode.Success)
                 {
                     UCMMReplyPacket fwdXXPacketReply = request.UCMMReply;
                     ForwardXXErrorPacket fwdXXPacket = new ForwardXXErrorPacket();
@@ -243,7 +242,7 @@ namespace EthernetIPTool
             var path = new CIPLogicalPath()
             {
                 LogicalFormat = CIPLogicalFormat.Addr_8bit,
-                Class = 0x04,
+                Class = (byte)CIPClassCode.Assembly,
                 ConnectionPoint1 = 150,
                 ConnectionPoint2 = 100
             };
@@ -329,8 +328,7 @@ namespace EthernetIPTool
                 IPAddress ipaddr;
                 // If IpAddr does not parse, ipaddr is null and creating the IPEndPoint throws.
                 IPAddress.TryParse(DeviceData.IpAddr, out ipaddr);
-                // 2222 is the EtherNet/IP implicit I/O UDP port.
-                var endPoint = new IPEndPoint(ipaddr, 2222);
+                var endPoint = new IPEndPoint(ipaddr, (int)EIPPorts.ImpMsgUDPPort);
                 udpClient.Send(sendStream.ToArray(), (int)sendStream.Length, endPoint);
             }
         }
@@ -387,7 +385,7 @@ namespace EthernetIPTool
             var pathObj = new CIPLogicalPath()
             {
                 LogicalFormat = CIPLogicalFormat.Addr_8bit,
-                Class = 0x04,
+                Class = (byte)CIPClassCode.Assembly,
                 ConnectionPoint1 = 150, 
                 ConnectionPoint2 = 100
             };
@@ -420,7 +418,7 @@ namespace EthernetIPTool
                     fosPacket.Deserialize(stream);
                     
                 }
-                else if (request.ReplyMRGeneralStatus != 0)
+                else if (request.ReplyMRGeneralStatus != CIPGeneralSatusCode.Success)
                 {
                     UCMMReplyPacket fwdXXPacketReply = request.UCMMReply;
                     ForwardXXErrorPacket fwdXXPacket = new ForwardXXErrorPacket();

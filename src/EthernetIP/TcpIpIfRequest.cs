@@ -33,7 +33,7 @@ namespace EthernetIPTool.EthernetIP
             if (configCtrl == null) { throw new ArgumentNullException("configCtrl"); }
             ServiceCode = CIPServiceCode.SetAttributeSingle;
             // Attribute 3 is the configuration control.
-            AttributeID = 0x3;
+            AttributeID = (byte)TcpAttribute.ConfigControl;
 
             MemoryStream ms = new MemoryStream();
             configCtrl.Serialize(ms);
@@ -54,7 +54,7 @@ namespace EthernetIPTool.EthernetIP
             ServiceCode = CIPServiceCode.SetAttributeSingle;
             // Attribute 5 holds the address, mask, gateway, both name servers and the domain name
             // as one structure, so all six values are sent together.
-            AttributeID = 0x5;
+            AttributeID = (byte)TcpAttribute.InterfaceConfig;
 
             IfConfigInfo ifConfig = new IfConfigInfo();
             ifConfig.IpAddress = (uint)ToIpAddress(ipAddr);
@@ -75,7 +75,7 @@ namespace EthernetIPTool.EthernetIP
             if (hostName == null) { throw new ArgumentNullException("hostName"); }
             ServiceCode = CIPServiceCode.SetAttributeSingle;
             // Attribute 6 is the host name.
-            AttributeID = 0x6;
+            AttributeID = (byte)TcpAttribute.HostName;
 
             MemoryStream ms = new MemoryStream();
             // Padded makes the serializer add a pad byte when the content length calls for one.

@@ -30,7 +30,7 @@ namespace EthernetIPTool.EthernetIP.EIP.SpecificPackets
             }
             // On a non-zero status no body is parsed and Data keeps its previous or empty value.
             // Callers must check Header.Status.
-            if ((UInt32)this.Header.Status != 0)  //0 - ok
+            if (this.Header.Status != EncapsulationStatus.Success)
             {
                 return;
             }

@@ -51,7 +51,7 @@ namespace EthernetIPTool.EthernetIP.EIP.SpecificPackets
                 throw new InvalidOperationException("Invaid Reply Command");
             }
             // A failed reply is not an exception. Data keeps its defaults, so check Header.Status.
-            if ((UInt32)this.Header.Status != 0)  //0 - ok
+            if (this.Header.Status != EncapsulationStatus.Success)
             {
                 return;
             }

@@ -71,7 +71,7 @@ namespace EthernetIPTool.EthernetIP.EIP.SpecificPackets
             {
                 throw new InvalidOperationException("Invaid Reply Command");
             }
-            if ((UInt32)this.Header.Status != 0)  //0 - ok
+            if (this.Header.Status != EncapsulationStatus.Success)
             {
                 return;
             }

@@ -34,7 +34,7 @@ namespace EthernetIPTool.EthernetIP.EIP.SpecificPackets
             base.Deserialize(serializationStream);
             // Re-checked because the base Deserialize returns without parsing when the status is
             // non-zero, and the data item is then not valid for this reply.
-            if ((UInt32)this.Header.Status != 0)  //0 - ok
+            if (this.Header.Status != EncapsulationStatus.Success)
             {
                 return;
             }
