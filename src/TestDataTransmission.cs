@@ -146,8 +146,6 @@ namespace EthernetIPTool
                 throw new InvalidOperationException("RegisterSession failed: " + packet.Header.Status);
             }
 
-            var rAry = packet.Header.SenderContext;
-            var sentContext = UCMMObjectRequest.GetSenderContext(rAry);
             // Every later request must carry this session handle.
             _sessionHandle = packet.Header.SessionHandle;
 
@@ -182,10 +180,7 @@ namespace EthernetIPTool
             request.ObjectRequestData = fwdOpenStream;
 
             //Get CIP MessageRequest
-            MemoryStream objectRequestStream = new MemoryStream();
-            // This replaces the empty stream created above with the fully framed request built by
-            // GeneralObjectRequest.
-            objectRequestStream = request.GetObjectRequest();
+            MemoryStream objectRequestStream = request.GetObjectRequest();
 
             // We send the request and get the response
             byte[] responseData = SendReceive(objectRequestStream);
@@ -399,8 +394,7 @@ namespace EthernetIPTool
             request.ObjectRequestData = fwdOpenStream;
 
             //Get CIP MessageRequest
-            MemoryStream objectRequestStream = new MemoryStream();
-            objectRequestStream = request.GetObjectRequest();
+            MemoryStream objectRequestStream = request.GetObjectRequest();
 
             // We send the request and get the response
             byte[] responseData = SendReceive(objectRequestStream);

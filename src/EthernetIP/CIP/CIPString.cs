@@ -91,7 +91,7 @@ namespace EthernetIPTool.EthernetIP.CIP
             // BitConverter uses the machine's byte order, which is little-endian on the platforms
             // .NET Framework runs on, so "ABC" is written as 03 00 41 42 43 followed by a 00 pad
             // byte.
-            serializationStream.Write(BitConverter.GetBytes((UInt16)Len), 0, sizeof(UInt16));
+            serializationStream.Write(BitConverter.GetBytes(Len), 0, sizeof(UInt16));
             serializationStream.Write(Encoding.ASCII.GetBytes(Content), 0, Len);
             if (Padded && (Len % 2 != 0))
             {

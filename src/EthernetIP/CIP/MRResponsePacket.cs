@@ -99,7 +99,7 @@ namespace EthernetIPTool.EthernetIP.CIP
             {
                 throw new IOException("insufficient bytes for MRResponsePacket");
             }
-            AdditionalStatus = new UInt16[(int)SizeOfAdditionalStatus];
+            AdditionalStatus = new UInt16[SizeOfAdditionalStatus];
             byte[] uintConv = new byte[sizeof(UInt16)];
             for (int i = 0; i < SizeOfAdditionalStatus; ++i)
             {
