@@ -287,11 +287,11 @@ namespace EthernetIPTool
 
             // Bits 4-6 are 1 and bits 0-3 are 1, with bit 7 cleared, giving a trigger byte of
             // 0x11.
-            var x = new BitArray(8);
-            x[7] = false;
-            x.SetBits(1, 0, 4, 3);
-            x.SetBits(1, 0, 0, 4);
-            packet.TransportTrigger = x.ByteArray[0];
+            var trigger = new BitArray(8);
+            trigger[7] = false;
+            trigger.SetBits(1, 0, 4, 3);
+            trigger.SetBits(1, 0, 0, 4);
+            packet.TransportTrigger = trigger.ByteArray[0];
             
             return packet;
         }
@@ -352,9 +352,9 @@ namespace EthernetIPTool
             NopPacket nop = new NopPacket();
             nop.SessionHandle = _sessionHandle;
 
-            var fwdCloseStream = new MemoryStream();
-            nop.Serialize(fwdCloseStream);
-            _tcpClient.GetStream().Write(fwdCloseStream.ToArray(), 0, (int)fwdCloseStream.Length);
+            var nopStream = new MemoryStream();
+            nop.Serialize(nopStream);
+            _tcpClient.GetStream().Write(nopStream.ToArray(), 0, (int)nopStream.Length);
         }
 
         /// <summary>
@@ -387,11 +387,11 @@ namespace EthernetIPTool
             packet.Connection_Path = pathObj.Path;
             packet.Connection_Path_Size = (byte)pathObj.PathSize;
 
-            MemoryStream fwdOpenStream = new MemoryStream();
-            packet.Serialize(fwdOpenStream);
+            MemoryStream fwdCloseStream = new MemoryStream();
+            packet.Serialize(fwdCloseStream);
 
             //The request must be properly formatted, the mr request is the 'payload' of the CIP Packet
-            request.ObjectRequestData = fwdOpenStream;
+            request.ObjectRequestData = fwdCloseStream;
 
             //Get CIP MessageRequest
             MemoryStream objectRequestStream = request.GetObjectRequest();
@@ -407,9 +407,9 @@ namespace EthernetIPTool
                 replyData = request.GetObjectReply(responseData);
                 if (replyData != null)
                 {
-                    ForwardCloseSuccessPacket fosPacket = new ForwardCloseSuccessPacket();
+                    ForwardCloseSuccessPacket fcsPacket = new ForwardCloseSuccessPacket();
                     MemoryStream stream = new MemoryStream(replyData);
-                    fosPacket.Deserialize(stream);
+                    fcsPacket.Deserialize(stream);
                     
                 }
                 else if (request.ReplyMRGeneralStatus != CIPGeneralSatusCode.Success)

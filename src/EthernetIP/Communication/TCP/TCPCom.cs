@@ -630,8 +630,7 @@ namespace EthernetIPTool.EthernetIP.Communication.TCP
             if (e == null) throw new System.ArgumentNullException("e");
 
             // Invoke Eot event
-            EventHandler<ComChannelEotResultEventArgs> eotArgs = Eot;
-            eotArgs?.Invoke(this, e);
+            Eot?.Invoke(this, e);
         }
 
         /// <summary>
@@ -640,8 +639,7 @@ namespace EthernetIPTool.EthernetIP.Communication.TCP
         private void OnRxData()
         {
             // Invoke RxData event
-            EventHandler<EventArgs> rxDArgs = RxData;
-            rxDArgs?.Invoke(this, EventArgs.Empty);
+            RxData?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>
@@ -655,8 +653,7 @@ namespace EthernetIPTool.EthernetIP.Communication.TCP
             if (e == null) throw new System.ArgumentNullException("e");
 
             // Invoke ClosedByRemoteStation event
-            EventHandler<ComChannelClosedEventArgs> cbrsArgs = ClosedByRemoteStation;
-            cbrsArgs?.Invoke(this, e);
+            ClosedByRemoteStation?.Invoke(this, e);
         }
 
         #endregion
